@@ -1,4 +1,3 @@
-using Awesome.Iiko.MtsClients.Modules;
 using LazyCache;
 using Polly;
 using RestSharp;
