@@ -15,10 +15,15 @@ namespace Awesome.Iiko.MtsClients.Tests
     public sealed class StandInFixture : System.IDisposable
     {
         public WebApplication App { get; } = MtsApi.Build(new[] { "--urls", "http://127.0.0.1:0" });
-        public Settings Settings => App.Configuration.Get<Settings>();
-        public ConcurrentQueue<RecordedItem> Recorded => App.Services.GetRequiredService<ConcurrentQueue<RecordedItem>>();
+        public Settings Settings { get; }
+        public ConcurrentQueue<RecordedItem> Recorded { get; }
 
-        public StandInFixture() => App.StartAsync().GetAwaiter().GetResult();
+        public StandInFixture()
+        {
+            Settings = App.Configuration.Get<Settings>();
+            Recorded = App.Services.GetRequiredService<ConcurrentQueue<RecordedItem>>();
+            App.StartAsync().GetAwaiter().GetResult();
+        }
 
         /// <summary>A new config pointed at the stand-in, with the token it accepts and its first location.</summary>
         public MtsConfig Config() => new MtsConfig
