@@ -10,13 +10,13 @@ public static class MtsApi
 {
     public const string Prefix = "/classification-mts-premium-api/1.0.5";
 
-    /// <summary>Builds the app on the command line's --urls; the recorded items are served as <see cref="ConcurrentQueue{T}"/> of <see cref="RecordedItem"/>.</summary>
+    /// <summary>Builds the app on the command line's --urls; its <see cref="Settings"/> and the recorded items, a <see cref="ConcurrentQueue{T}"/> of <see cref="RecordedItem"/>, are services.</summary>
     public static WebApplication Build(string[] args)
     {
         var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
         var settings = builder.Configuration.Get<Settings>()!;
         var recorded = new ConcurrentQueue<RecordedItem>();
-        builder.Services.AddSingleton(recorded);
+        builder.Services.AddSingleton(recorded).AddSingleton(settings);
         var app = builder.Build();
         var tokens = new ConcurrentDictionary<string, DateTimeOffset>();
 

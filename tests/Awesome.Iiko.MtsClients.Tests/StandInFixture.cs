@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Awesome.Iiko.MtsClients.Models;
 using Microsoft.AspNetCore.Builder;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Serilog.Core;
 using Serilog.Events;
@@ -20,7 +19,7 @@ namespace Awesome.Iiko.MtsClients.Tests
 
         public StandInFixture()
         {
-            Settings = App.Configuration.Get<Settings>();
+            Settings = App.Services.GetRequiredService<Settings>();
             Recorded = App.Services.GetRequiredService<ConcurrentQueue<RecordedItem>>();
             App.StartAsync().GetAwaiter().GetResult();
         }
