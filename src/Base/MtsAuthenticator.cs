@@ -18,21 +18,21 @@ namespace Awesome.Iiko.MtsClients.Base
         private const string NameParamToken = "Authorization";
         readonly IMtsConfig _config;
         public readonly IAppCache _appCache;
+        readonly TokenClient _tokenClient;
         public MtsAuthenticator(IMtsConfig config, IAppCache appCache)
         {
             _config = config;
             _appCache = appCache;
+            _tokenClient = new TokenClient(_config, _appCache);
         }
         public ValueTask Authenticate(RestClient client, RestRequest request)
         {
             ValueTask result;
             try
             {
-                // A new TokenClient is built per request; the shared app cache is what lets token
-                // reuse survive across calls.
-                var tokenClient = new TokenClient(_config, _appCache);
-
-                var token = tokenClient.GetToken();
+                // One TokenClient, and so one connection pool, serves every request; the shared app
+                // cache is what lets token reuse survive across calls.
+                var token = _tokenClient.GetToken();
 
                 if (token == null)
                 {

@@ -168,9 +168,7 @@ namespace Awesome.Iiko.MtsClients.Clients
             catch (Exception e)
             {
                 Serilog.Log.Error(e, "The request ended with an error: {ErrorMessage}", e.Message);
-                // Unlike the other methods, this error response carries no exception or message,
-                // so callers see only an unsuccessful empty response.
-                return new RestResponse<LocationDataResponceContent>(); ;
+                return new RestResponse<LocationDataResponceContent>() { ErrorException = e, ErrorMessage = e.Message };
             }
         }
 

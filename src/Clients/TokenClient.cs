@@ -82,7 +82,7 @@ namespace Awesome.Iiko.MtsClients.Clients
 
                 // Same key scheme as CachedExecute; it stays constant while config and parameters
                 // do not change, so one token is shared across calls.
-                var cacheKey = $"{request.Resource}-{request.Parameters?.Sum(item => (long)item.Value.GetHashCode())}";
+                var cacheKey = $"{request.Resource}-{string.Join("&", request.Parameters?.Select(item => $"{item.Name}={item.Value}"))}";
                 if (_appCache == null)
                 {
                     // Without a cache every call asks for a new token: 3 retries with no pause,

@@ -202,14 +202,13 @@ namespace Awesome.Iiko.MtsClients.Extensions
         public static RestResponse<T> CachedExecute<T>(this RestClient client, RestRequest request, ILogger logger, IAppCache appCache, int expiresSeconds = 30)
             where T : class
         {
-            // The key sums parameter value hashes, so it depends on values but not on names or
-            // order, and a null parameter value throws. A failed response is cached as well and
-            // served until it expires.
+            // The key joins parameter names and values, so requests differing in either get their
+            // own entries. A failed response is cached as well and served until it expires.
             if (client == null)
                 throw new ArgumentNullException(nameof(client));
 
-            // Для исключения конфликтов ключ составляется из адреса и суммы хэшей параметров.
-            return appCache.GetOrAdd($"{ request.Resource }-{ request.Parameters?.Sum(item => (long)item.Value.GetHashCode()) }", () => logger != null ? client.Execute<T>(request, logger) : client.Execute<T>(request), DateTimeOffset.Now.AddSeconds(expiresSeconds));
+            // Для исключения конфликтов ключ составляется из адреса, имён и значений параметров.
+            return appCache.GetOrAdd($"{ request.Resource }-{ string.Join("&", request.Parameters?.Select(item => $"{item.Name}={item.Value}")) }", () => logger != null ? client.Execute<T>(request, logger) : client.Execute<T>(request), DateTimeOffset.Now.AddSeconds(expiresSeconds));
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Net.NetworkInformation;
 using Awesome.Iiko.MtsClients.Clients;
 using Awesome.Iiko.MtsClients.Enum;
 using Awesome.Iiko.MtsClients.Models;
@@ -33,8 +34,18 @@ namespace Awesome.Iiko.MtsClients.Tests
         }
 
         [Fact]
-        public void AuthorisedCall_WithoutToken_ReturnsUnauthorizedAccessException()
+        public void AuthorisedCalls_ShareOneTokenConnection_AndWithoutToken_ReturnUnauthorizedAccessException()
         {
+            var port = new Uri(_standIn.Config().Server).Port;
+            int Connections() => IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+                .Count(c => c.RemoteEndPoint.Port == port && c.State == TcpState.Established);
+            var before = Connections();
+            var authorised = new PremiumClient(_standIn.Config());
+            for (var i = 0; i < 3; i++)
+                Assert.True(authorised.GetPremiumStatus(_standIn.Settings.Guests[0].Guid).IsSuccessful);
+            // One connection for the token requests and one for the calls.
+            Assert.True(Connections() - before <= 2);
+
             var config = _standIn.Config();
             config.AuthorizationToken = "wrong";
 

@@ -78,7 +78,7 @@ namespace Awesome.Iiko.MtsClients.Tests
         }
 
         [Fact]
-        public void CachedExecute_AnswersSameRequestFromCache_UntilItExpires()
+        public void CachedExecute_AnswersSameRequestFromCache_UntilItExpires_AndNotOneWithSwappedValues()
         {
             var client = TokenRestClient();
             var cache = new CachingService();
@@ -86,6 +86,9 @@ namespace Awesome.Iiko.MtsClients.Tests
             var first = client.CachedExecute<GetTokenResponceContent>(TokenRequest(), _logger, cache, expiresSeconds: 1).Data.AccessToken;
             Assert.Equal(first, client.CachedExecute<GetTokenResponceContent>(TokenRequest(), _logger, cache, expiresSeconds: 1).Data.AccessToken);
             Assert.Single(_sink.Events);
+            Assert.NotEqual(
+                client.CachedExecute<GetTokenResponceContent>(TokenRequest().AddParameter("a", "1").AddParameter("b", "2"), _logger, cache).Data.AccessToken,
+                client.CachedExecute<GetTokenResponceContent>(TokenRequest().AddParameter("a", "2").AddParameter("b", "1"), _logger, cache).Data.AccessToken);
 
             Thread.Sleep(1100);
             Assert.NotEqual(first, client.CachedExecute<GetTokenResponceContent>(TokenRequest(), _logger, cache, expiresSeconds: 1).Data.AccessToken);
