@@ -20,10 +20,9 @@ namespace Awesome.Iiko.MtsClients.Clients
         private const string UriPathForGetToken = "token";
 
         /// <summary>
-        /// Despite the name this is the Basic scheme, used for the client-credentials token
-        /// request.
+        /// The Basic scheme, used for the client-credentials token request.
         /// </summary>
-        private const string BearerName = "Basic";
+        private const string BasicSchemeName = "Basic";
         private const string AuthorizationHeaderName = "Authorization";
         private const string ContentTypeHeaderName = "Content-Type";
         private const string ContentTypeHeaderValue = "application/x-www-form-urlencoded";
@@ -76,7 +75,7 @@ namespace Awesome.Iiko.MtsClients.Clients
             try
             {
                 var request = new RestRequest(UriPathForGetToken, Method.Post)
-                    .AddHeader(AuthorizationHeaderName, string.Format("{0} {1}", BearerName, _config.AuthorizationToken))
+                    .AddHeader(AuthorizationHeaderName, string.Format("{0} {1}", BasicSchemeName, _config.AuthorizationToken))
                     .AddHeader(ContentTypeHeaderName, ContentTypeHeaderValue)
                     .AddParameter(GrantTypeParamName, GrantTypeParamValue);
 
