@@ -37,7 +37,7 @@ namespace Awesome.Iiko.MtsClients.Extensions
                     headers = request.Parameters?
                                   .Where(i => i.Type == ParameterType.HttpHeader)
                                   .ToDictionary(item => item.Name,
-                                      item => string.Equals(item.Name, "Authorization", StringComparison.OrdinalIgnoreCase) ? (object)"***" : item.Value)
+                                      item => string.Equals(item.Name, "Authorization", StringComparison.OrdinalIgnoreCase) ? "***" : item.Value)
                 };
                 // Any body containing access_token is masked as a whole, which hides token
                 // responses from the log.
@@ -104,9 +104,7 @@ namespace Awesome.Iiko.MtsClients.Extensions
             {
                 // A synthetic response has StatusCode 0 and ErrorException set, which is exactly
                 // what SafeExecute retries on.
-                var restResponse = new RestResponse<T>() { ErrorException = e, ErrorMessage = e.Message }; ;
-                result = restResponse;
-                return restResponse;
+                return result = new RestResponse<T>() { ErrorException = e, ErrorMessage = e.Message };
             }
             finally
             {
@@ -132,9 +130,7 @@ namespace Awesome.Iiko.MtsClients.Extensions
             }
             catch (Exception e)
             {
-                var restResponse = new RestResponse() { ErrorException = e, ErrorMessage = e.Message }; ;
-                result = restResponse;
-                return restResponse;
+                return result = new RestResponse() { ErrorException = e, ErrorMessage = e.Message };
             }
             finally
             {
@@ -189,7 +185,7 @@ namespace Awesome.Iiko.MtsClients.Extensions
         }
 
         /// <summary>
-        /// Выполняет запрос. Метод нужно использовать, если необходимо запросить один и тот реойже URL в течение времени.
+        /// Выполняет запрос. Метод нужно использовать, если необходимо запросить один и тот же URL в течение времени.
         /// </summary>
         /// <typeparam name="T">Тип ожидаемого результата.</typeparam>
         /// <param name="client">Реализация интерфейса <see cref="RestClient"/>.</param>
