@@ -85,7 +85,7 @@ namespace Awesome.Iiko.MtsClients.Clients
             }
         }
 
-        /// /// <summary>
+        /// <summary>
         /// Фиксирует начисление или списание баллов МТС Premium.
         /// </summary>
         /// <param name="clientId">Идентификатор клиента.</param>
@@ -94,7 +94,6 @@ namespace Awesome.Iiko.MtsClients.Clients
         /// <param name="payTime">Время оплаты.</param>
         /// <param name="preferences">Определяет условия начисления.</param>
         /// <returns>Информацию в реализации <see cref="RestResponse"/>.</returns>
-
         public RestResponse SetHistoryItem(Guid clientId, string locationId, Guid orderId, DateTime payTime, Preference[] preferences)
         {
             try
@@ -110,12 +109,12 @@ namespace Awesome.Iiko.MtsClients.Clients
             }
             catch (Exception e)
             {
-                Serilog.Log.Error(e, "The request ended with an error: {ErrorMessage}", e.Message);
+                Log.Error(e, "The request ended with an error: {ErrorMessage}", e.Message);
                 return new RestResponse() { ErrorException = e, ErrorMessage = e.Message };
             }
         }
 
-        /// /// <summary>
+        /// <summary>
         /// Фиксирует начисление или списание баллов МТС Premium.
         /// </summary>
         /// <param name="code">Код, содержащийся в статус-коде.</param>
@@ -138,7 +137,7 @@ namespace Awesome.Iiko.MtsClients.Clients
             }
             catch (Exception e)
             {
-                Serilog.Log.Error(e, "The request ended with an error: {ErrorMessage}", e.Message);
+                Log.Error(e, "The request ended with an error: {ErrorMessage}", e.Message);
                 return new RestResponse() { ErrorException = e, ErrorMessage = e.Message };
             }
         }
@@ -167,7 +166,7 @@ namespace Awesome.Iiko.MtsClients.Clients
             }
             catch (Exception e)
             {
-                Serilog.Log.Error(e, "The request ended with an error: {ErrorMessage}", e.Message);
+                Log.Error(e, "The request ended with an error: {ErrorMessage}", e.Message);
                 return new RestResponse<LocationDataResponceContent>() { ErrorException = e, ErrorMessage = e.Message };
             }
         }
